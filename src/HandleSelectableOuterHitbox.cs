@@ -1,0 +1,7 @@
+using UnityEngine;
+
+public class HandleSelectableOuterHitbox : MonoBehaviour {
+
+	public bool HasStolenFocus { get; set; }
+
+}
