@@ -60,6 +60,7 @@ namespace UnityEngine {
 
 	public class Camera : Behaviour {
 		public float orthographicSize = 5;
+		public float aspect => (float)Screen.width / Screen.height;
 
 		public static Camera main => Object.FindObjectOfType<Camera>();
 

@@ -45,6 +45,7 @@ namespace UnityEngine {
 
 		public Vector3 up => rotation * Vector3.up;
 		public Vector3 forward => rotation * Vector3.forward;
+		public Vector3 right => rotation * Vector3.right;
 		public int childCount => children.Count;
 
 		public Transform GetChild(int index) => children[index];
@@ -59,6 +60,8 @@ namespace UnityEngine {
 			var unrotated = Quaternion.Inverse(localRotation) * (inParent - localPosition);
 			return new Vector3(unrotated.x / localScale.x, unrotated.y / localScale.y, unrotated.z / localScale.z);
 		}
+
+		public Vector3 InverseTransformDirection(Vector3 direction) => Quaternion.Inverse(rotation) * direction;
 
 		public IEnumerator GetEnumerator() => children.ToList().GetEnumerator();
 

@@ -1,0 +1,5 @@
+public enum DoorExitType
+{
+    Primary,
+    Secondary
+}

@@ -1,0 +1,7 @@
+public enum DoorType
+{
+    InnerEntry,
+    InnerExit,
+    OuterEntry,
+    OuterExit
+}

@@ -1,0 +1,4 @@
+public class Locomotive : Piece
+{
+    public Driver driver;
+}

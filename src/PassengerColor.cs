@@ -1,0 +1,8 @@
+public enum PassengerColor
+{
+    Red,
+    Yellow,
+    Green,
+    Blue,
+    Wildcard
+}

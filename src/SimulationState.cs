@@ -1,0 +1,7 @@
+public enum SimulationState
+{
+    Stopped,
+    Running,
+    Intro,
+    Outro
+}

@@ -1,0 +1,6 @@
+public enum TrackType
+{
+    Straight,
+    Corner,
+    Partial
+}

@@ -1,0 +1,4 @@
+public class Wormhole : Piece
+{
+    public Wormhole Twin;
+}
