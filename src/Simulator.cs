@@ -546,8 +546,10 @@ public class Simulator : MonoBehaviour
                     train.locomotive.audio.Stop();
                     sounds.Play(sounds.train_stopping, train.locomotive.audio);
                 }
-
-                train.state = TrainState.Moving;
+                else
+                {
+                    train.state = TrainState.Moving;
+                }
                 break;
 
             case TrainState.Stopping_1:
@@ -1141,7 +1143,6 @@ public class Simulator : MonoBehaviour
     {
         if (state != SimulationState.Running) return;
         if (!complete) return;
-        if (showCredits) return;
         if (outroProhibited) return;
 
         state = SimulationState.Outro;

@@ -23,4 +23,6 @@ public struct Vector2i
     public override int GetHashCode() => x * 7919 + y;
 
     public Vector3 ToVector3() => new Vector3(x, 0, y);
+
+    public override string ToString() => $"({x}, {y})";
 }

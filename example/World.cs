@@ -2,13 +2,10 @@ using System;
 using System.IO;
 using UnityEngine;
 using UnityEngine.SceneManagement;
-using Xunit;
-
-[assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 /// <summary>
-/// The engine's part for the tests: the main scene's objects, and one level's scene built as it
-/// would hold them. Each test makes a new World; disposing it clears every object.
+/// The engine's part, for the example and the tests: the main scene's objects, and one level's scene
+/// built as it would hold them. Each run makes a new World; disposing it clears every object.
 /// </summary>
 public class World : IDisposable {
 	public readonly FatController controller;
