@@ -15,8 +15,6 @@ namespace UnityEngine.Events {
 		public void AddListener(TAction call) => listeners.Add(call);
 
 		public void RemoveListener(TAction call) => listeners.RemoveAll(l => l.Equals(call));
-
-		public void RemoveAllListeners() => listeners.Clear();
 	}
 
 	[Serializable]

@@ -58,9 +58,5 @@ namespace UnityEngine {
 
 	public enum EventType { KeyDown = 4, KeyUp = 5 }
 
-	public enum KeyCode {
-		None = 0, Return = 13, Escape = 27, Space = 32,
-		UpArrow = 273, DownArrow = 274, RightArrow = 275, LeftArrow = 276,
-		JoystickButton0 = 330, JoystickButton1 = 331, JoystickButton2 = 332, JoystickButton3 = 333
-	}
+	public enum KeyCode { Return = 13, Space = 32, JoystickButton0 = 330, JoystickButton2 = 332, JoystickButton3 = 333 }
 }

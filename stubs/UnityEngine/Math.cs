@@ -157,7 +157,6 @@ namespace UnityEngine {
 		public static float Atan2(float y, float x) => MathF.Atan2(y, x);
 		public static float Pow(float f, float p) => MathF.Pow(f, p);
 		public static int FloorToInt(float f) => (int)MathF.Floor(f);
-		public static float Round(float f) => MathF.Round(f);
 		public static int RoundToInt(float f) => (int)MathF.Round(f);
 		public static float Clamp(float value, float min, float max) => value < min ? min : value > max ? max : value;
 		public static int Clamp(int value, int min, int max) => value < min ? min : value > max ? max : value;
@@ -167,13 +166,11 @@ namespace UnityEngine {
 		public static float Max(float a, float b) => a > b ? a : b;
 		public static int Max(int a, int b) => a > b ? a : b;
 		public static float Lerp(float a, float b, float t) => a + (b - a) * Clamp01(t);
-		public static bool Approximately(float a, float b) => MathF.Abs(a - b) < 1e-5f;
 	}
 
 	public static class Random {
 		static readonly System.Random random = new System.Random();
 
 		public static float Range(float min, float max) => min + (float)random.NextDouble() * (max - min);
-		public static int Range(int min, int max) => random.Next(min, max);
 	}
 }

@@ -76,9 +76,7 @@ namespace UnityEngine {
 
 		public Component AddComponent(Type type) {
 			foreach (RequireComponent require in type.GetCustomAttributes(typeof(RequireComponent), true)) {
-				foreach (var required in new[] { require.m_Type0, require.m_Type1, require.m_Type2 }) {
-					if (required != null && GetComponent(required) == null) AddComponent(required);
-				}
+				if (GetComponent(require.m_Type0) == null) AddComponent(require.m_Type0);
 			}
 			if (typeof(Transform).IsAssignableFrom(type)) {
 				if (type.IsInstanceOfType(transform)) return transform;
@@ -185,7 +183,7 @@ namespace UnityEngine {
 			for (var type = target.GetType(); type != null && type != typeof(object); type = type.BaseType) {
 				foreach (var field in type.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly)) {
 					if (!field.IsPublic && field.GetCustomAttribute<SerializeField>() == null) continue;
-					if (field.Attributes.HasFlag(FieldAttributes.NotSerialized) || field.GetValue(target) != null) continue;
+					if (field.GetValue(target) != null) continue;
 					var value = Create(field.FieldType);
 					if (value == null) continue;
 					if (depth < 5 && value.GetType().IsClass && !(value is string) && !(value is Array)) Fill(value, depth + 1);
@@ -198,7 +196,7 @@ namespace UnityEngine {
 			if (type == typeof(string)) return string.Empty;
 			if (type.IsArray) return Array.CreateInstance(type.GetElementType(), 0);
 			if (type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>)) return Activator.CreateInstance(type);
-			if (type.IsClass && !type.IsAbstract && type.Attributes.HasFlag(TypeAttributes.Serializable) && !typeof(Object).IsAssignableFrom(type) && type.GetConstructor(Type.EmptyTypes) != null) {
+			if (type.IsClass && !type.IsAbstract && type.IsDefined(typeof(SerializableAttribute), false) && !typeof(Object).IsAssignableFrom(type) && type.GetConstructor(Type.EmptyTypes) != null) {
 				return Activator.CreateInstance(type);
 			}
 			return null;
