@@ -1,7 +1,34 @@
 using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.UI;
 
-public class HandleSelectableOuterHitbox : MonoBehaviour {
+/// <summary>
+/// Widens the hit area of the buttons under this object: a press on the background within margin
+/// of a button is taken by that button, and the menu is told that the press was not its own.
+/// </summary>
+public class HandleSelectableOuterHitbox : MonoBehaviour, IPointerDownHandler, IPointerClickHandler {
 
-	public bool HasStolenFocus { get; set; }
+	public float margin = 20;
+
+	Button taken;
+
+	public bool HasStolenFocus => taken != null;
+
+	public void OnPointerDown(PointerEventData eventData) {
+		taken = null;
+		foreach (var button in GetComponentsInChildren<Button>()) {
+			var rect = (RectTransform)button.transform;
+			var offset = eventData.position - (Vector2)rect.position;
+			if (button.interactable && Mathf.Abs(offset.x) <= rect.sizeDelta.x / 2 + margin && Mathf.Abs(offset.y) <= rect.sizeDelta.y / 2 + margin) {
+				taken = button;
+			}
+		}
+	}
+
+	public void OnPointerClick(PointerEventData eventData) {
+		if (taken) {
+			taken.onClick.Invoke();
+		}
+	}
 
 }

@@ -71,11 +71,14 @@ public class OptionsMenuTests {
 		Host.Run(1.1f, World.Dt);
 		Step(m.openClearProgress.onClick.Invoke, m.clearProgressMenu, "menu_open_submenu", new[] { m.clearProgress, m.progressOptions }, m.progressHeader, m.otherProgressOptions);
 		Step(Cancel, m.progressMenu, "menu_close_submenu", new[] { m.progressHeader, m.otherProgressOptions, m.progressOptions }, m.clearProgress);
-		m.GetComponent<HandleSelectableOuterHitbox>().HasStolenFocus = true;
+		var hitbox = m.GetComponent<HandleSelectableOuterHitbox>();
+		hitbox.OnPointerDown(new PointerEventData { position = (Vector2)m.moreGames.transform.position + new Vector2(15, -15) });
+		hitbox.OnPointerClick(null);
 		Click();
 		Host.Frame(World.Dt);
 		Assert.True(m.progressOptions.interactable);
-		m.GetComponent<HandleSelectableOuterHitbox>().HasStolenFocus = false;
+		Assert.Contains("platform=pc", Application.openedURL);
+		hitbox.OnPointerDown(new PointerEventData { position = (Vector2)m.moreGames.transform.position + new Vector2(25, 0) });
 		Step(Click, m.topLevelMenu, "menu_close_submenu", headers, m.progressOptions, m.otherProgressOptions);
 		Assert.True(m.menu.interactable);
 		Cancel();

@@ -88,6 +88,7 @@ namespace UnityEngine.EventSystems {
 
 	public class PointerEventData {
 		public bool dragging;
+		public Vector2 position;
 	}
 
 	public interface IEventSystemHandler {}
