@@ -148,6 +148,9 @@ public class OptionsMenuTests {
 		Host.Run(0.4f, World.Dt);
 		m.soundsVolume.value = 0.6f;
 		Assert.Equal((0.3f, 0.6f), (w.config.MusicVolume, w.config.SoundsVolume));
+		w.sounds.menu_open_submenu.volume = 0.5f;
+		m.openSettings.onClick.Invoke();
+		Assert.Equal(0.3f, m.GetComponent<AudioSource>().oneShotVolumes[^1], 5);
 		Host.Run(0.4f, World.Dt);
 		Assert.Null(Saved());
 		Host.Run(0.2f, World.Dt);

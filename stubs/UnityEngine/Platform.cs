@@ -83,12 +83,17 @@ namespace UnityEngine {
 		public bool isPlaying { get; private set; }
 		/// <summary>Every clip that PlayOneShot was asked to play, in order.</summary>
 		public readonly List<AudioClip> oneShots = new List<AudioClip>();
+		/// <summary>The volume that each of oneShots was asked to play at, in the same order.</summary>
+		public readonly List<float> oneShotVolumes = new List<float>();
 
 		public void Play() => isPlaying = clip != null;
 
 		public void Stop() => isPlaying = false;
 
-		public void PlayOneShot(AudioClip clip, float volumeScale = 1) => oneShots.Add(clip);
+		public void PlayOneShot(AudioClip clip, float volumeScale = 1) {
+			oneShots.Add(clip);
+			oneShotVolumes.Add(volumeScale);
+		}
 	}
 
 	public class CanvasGroup : Behaviour {
