@@ -931,7 +931,7 @@ public class Simulator : MonoBehaviour
             // Walks whole track cells inward, then places the point by the leftover fraction along
             // the last one. Example: distance -3.2 becomes -2.2, which walks 2 cells with 0.2
             // left.
-            int steps = Mathf.RoundToInt(-distance);
+            int steps = -Mathf.FloorToInt(distance + 0.5f);
             for (int i = 0; i < steps; i++)
             {
                 Track track = level.GetPieceAt<Track>(position);

@@ -74,6 +74,19 @@ public class LevelTests {
 		Assert.False(outer.IsOpen());
 		Assert.True(inner.IsOpen());
 		Assert.Equal(new Vector3(1, 0, 0), loco.position);
+		w.Dispose();
+		foreach (var x in new[] { 1, 2 }) {
+			using var v = new World();
+			v.NewLevel(8, 2);
+			v.Curve(-3, -1);
+			v.Row(-2, x);
+			v.Door(-2, DoorType.OuterEntry, 1);
+			v.Door(-1, DoorType.InnerEntry, 1);
+			v.Train(x, x);
+			v.PlayIntro();
+			Assert.True(v.simulator.Ready);
+			Assert.Equal(new Vector3(x, 0, 0), Get<Locomotive>(v).transform.position);
+		}
 	}
 
 	[Fact]
