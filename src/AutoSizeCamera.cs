@@ -13,6 +13,7 @@ public class AutoSizeCamera : MonoBehaviour {
 	public bool interactable = true;
 
 	float fittedSize = 5;
+	Level fittedLevel;
 
 	public float Scale { get; set; } = 1;
 	public Vector2 Offset { get; set; }
@@ -23,7 +24,9 @@ public class AutoSizeCamera : MonoBehaviour {
 		if (!level || !camera) {
 			return;
 		}
-		if (!manual) {
+		// Manual keeps the fit of the open level as it is; a new level is always fitted.
+		if (!manual || level != fittedLevel) {
+			fittedLevel = level;
 			fittedSize = Mathf.Max(level.height, level.width / camera.aspect) * 0.5f + margin;
 		}
 		var center = level.container.TransformPoint(new Vector3((level.width - 1) * 0.5f, 0, (level.height - 1) * 0.5f));

@@ -159,6 +159,7 @@ public class MenuTests {
 		Assert.Equal(scale + (1 - scale) / 4, auto.Scale, 3);
 		Host.Run(0.6f, World.Dt);
 		Assert.Equal((1f, Vector2.zero), (auto.Scale, auto.Offset));
+		Assert.Equal(4.5f / 2 + auto.margin, camera.GetComponent<Camera>().orthographicSize, 3);
 		Press(KeyCode.JoystickButton0);
 		Host.Run(1.1f, World.Dt);
 		Assert.Equal((scale, offset), (auto.Scale, auto.Offset));
