@@ -4,7 +4,8 @@ using UnityEngine.UI;
 
 /// <summary>
 /// Widens the hit area of the buttons under this object: a press on the background within margin
-/// of a button is taken by that button, and the menu is told that the press was not its own.
+/// of an interactable button is taken by the nearest such button, and the menu is told that the
+/// press was not its own.
 /// </summary>
 public class HandleSelectableOuterHitbox : MonoBehaviour, IPointerDownHandler, IPointerClickHandler {
 
@@ -16,11 +17,14 @@ public class HandleSelectableOuterHitbox : MonoBehaviour, IPointerDownHandler, I
 
 	public void OnPointerDown(PointerEventData eventData) {
 		taken = null;
+		var nearest = margin;
 		foreach (var button in GetComponentsInChildren<Button>()) {
 			var rect = (RectTransform)button.transform;
 			var offset = eventData.position - (Vector2)rect.position;
-			if (button.interactable && Mathf.Abs(offset.x) <= rect.sizeDelta.x / 2 + margin && Mathf.Abs(offset.y) <= rect.sizeDelta.y / 2 + margin) {
+			var gap = Mathf.Max(Mathf.Abs(offset.x) - rect.sizeDelta.x / 2, Mathf.Abs(offset.y) - rect.sizeDelta.y / 2);
+			if (button.IsInteractable() && gap <= nearest) {
 				taken = button;
+				nearest = gap;
 			}
 		}
 	}

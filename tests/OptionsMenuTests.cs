@@ -72,6 +72,8 @@ public class OptionsMenuTests {
 		Step(m.openClearProgress.onClick.Invoke, m.clearProgressMenu, "menu_open_submenu", new[] { m.clearProgress, m.progressOptions }, m.progressHeader, m.otherProgressOptions);
 		Step(Cancel, m.progressMenu, "menu_close_submenu", new[] { m.progressHeader, m.otherProgressOptions, m.progressOptions }, m.clearProgress);
 		var hitbox = m.GetComponent<HandleSelectableOuterHitbox>();
+		m.yesClearProgress.transform.SetParent(m.clearProgress.transform);
+		m.credits.transform.position = m.moreGames.transform.position + new Vector3(35, -25, 0);
 		hitbox.OnPointerDown(new PointerEventData { position = (Vector2)m.moreGames.transform.position + new Vector2(15, -15) });
 		hitbox.OnPointerClick(null);
 		Click();
@@ -79,6 +81,8 @@ public class OptionsMenuTests {
 		Assert.True(m.progressOptions.interactable);
 		Assert.Contains("platform=pc", Application.openedURL);
 		hitbox.OnPointerDown(new PointerEventData { position = (Vector2)m.moreGames.transform.position + new Vector2(25, 0) });
+		Assert.False(hitbox.HasStolenFocus);
+		hitbox.OnPointerDown(new PointerEventData { position = (Vector2)m.yesClearProgress.transform.position - new Vector2(8, 0) });
 		Step(Click, m.topLevelMenu, "menu_close_submenu", headers, m.progressOptions, m.otherProgressOptions);
 		Assert.True(m.menu.interactable);
 		Cancel();

@@ -8,6 +8,15 @@ namespace UnityEngine.UI {
 
 	public class Selectable : MonoBehaviour {
 		public bool interactable = true;
+
+		/// <summary>Interactable, and every enabled CanvasGroup on it or above it allows interaction.</summary>
+		public bool IsInteractable() {
+			for (var t = transform; t != null; t = t.parent) {
+				var group = t.GetComponent<CanvasGroup>();
+				if (group && group.enabled && !group.interactable) return false;
+			}
+			return interactable;
+		}
 	}
 
 	public class Button : Selectable {
