@@ -21,10 +21,13 @@ public class Floating : MonoBehaviour
 
     private void OnDisable()
     {
+        // The object goes back first, so that each child then returns to the height it began at.
+        DOTween.Rewind(transform);
         foreach (Transform child in floatingChildren)
         {
             // Kills the loops started in OnEnable so re-enabling doesn't stack a second tween on
-            // the same transform.
+            // the same transform, once the child is back at its start.
+            DOTween.Rewind(child);
             DOTween.Kill(child);
         }
         DOTween.Kill(transform);

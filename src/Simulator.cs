@@ -967,11 +967,11 @@ public class Simulator : MonoBehaviour
             Vector2i position  = locomotive.position;
             Vector2i direction = locomotive.direction;
 
-            // Decides on the first locomotive only. It can move when the cell two ahead holds a
-            // full track.
+            // A locomotive can move when the cell two ahead holds a full track; else the next one
+            // is tried.
             position += direction*2;
             Track track = level.GetPieceAt<Track>(position);
-            if (!track || track.type == TrackType.Partial) break;
+            if (!track || track.type == TrackType.Partial) continue;
 
             return true;
         }

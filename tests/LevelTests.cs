@@ -215,7 +215,7 @@ public class LevelTests {
 	[Fact]
 	public void ATrainCanMoveOnlyOntoAFullTrackTwoAhead() {
 		using var w = new World();
-		w.NewLevel(8, 1);
+		w.NewLevel(8, 2);
 		w.Row(0, 1);
 		w.Train(1);
 		var t = w.Track(3, 0, V(-1, 0), V(1, 0));
@@ -226,6 +226,9 @@ public class LevelTests {
 		Assert.False(s.CanATrainMove());
 		t.gameObject.SetActive(false);
 		Assert.False(s.CanATrainMove());
+		w.Row(0, 3, 1);
+		w.Train(1, 1, 1);
+		Assert.True(s.CanATrainMove());
 	}
 
 	[Fact]

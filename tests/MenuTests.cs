@@ -184,6 +184,7 @@ public class MenuTests {
 		go.AddComponent<Floating>().floatingChildren = new[] { child };
 		go.SetActive(true);
 		var all = new[] { go.transform, child };
+		var y = all.Select(t => t.position.y).ToArray();
 		List<float>[] Record(float seconds) {
 			var ys = all.Select(t => new List<float>()).ToArray();
 			for (var t = 0f; t < seconds; t += World.Dt) {
@@ -192,9 +193,8 @@ public class MenuTests {
 			}
 			return ys;
 		}
-		Assert.All(Record(16), ys => Assert.True(Swings(ys, 0) >= 3));
+		Assert.All(Record(14), ys => Assert.True(Swings(ys, 0) >= 3));
 		go.SetActive(false);
-		var y = all.Select(t => t.position.y).ToArray();
 		var still = Record(1);
 		go.SetActive(true);
 		var again = Record(5);

@@ -1,5 +1,5 @@
 // Stand-in for the tween library (DG.Tweening): tweens that advance each frame of the engine
-// stand-in, with loops, eases and kill by target.
+// stand-in, with loops, eases, and rewind and kill by target.
 using System;
 using System.Collections.Generic;
 using UnityEngine;
@@ -59,6 +59,16 @@ namespace DG.Tweening {
 
 		/// <summary>Stops every tween on the target; returns how many.</summary>
 		public static int Kill(object targetOrId, bool complete = false) => tweens.RemoveAll(t => Equals(t.target, targetOrId));
+
+		/// <summary>Puts every tween on the target back to its start; returns how many.</summary>
+		public static int Rewind(object targetOrId, bool includeDelay = true) {
+			var rewound = tweens.FindAll(t => Equals(t.target, targetOrId));
+			foreach (var tween in rewound) {
+				tween.elapsed = 0;
+				tween.apply(0);
+			}
+			return rewound.Count;
+		}
 
 		internal static Tweener Add(Tweener tween) {
 			tweens.Add(tween);
