@@ -58,10 +58,10 @@ namespace DG.Tweening {
 		}
 
 		/// <summary>Stops every tween on the target; returns how many.</summary>
-		public static int Kill(object targetOrId, bool complete = false) => tweens.RemoveAll(t => Equals(t.target, targetOrId));
+		public static int Kill(object targetOrId) => tweens.RemoveAll(t => Equals(t.target, targetOrId));
 
 		/// <summary>Puts every tween on the target back to its start; returns how many.</summary>
-		public static int Rewind(object targetOrId, bool includeDelay = true) {
+		public static int Rewind(object targetOrId) {
 			var rewound = tweens.FindAll(t => Equals(t.target, targetOrId));
 			foreach (var tween in rewound) {
 				tween.elapsed = 0;
