@@ -168,10 +168,10 @@ public class Simulator : MonoBehaviour
         // now and the 0.5 left over moves the trains halfway to the next step.
         time += Time.deltaTime * stepsPerSecond;
 
-        int _step = Mathf.FloorToInt(time);
+        int targetStep = Mathf.FloorToInt(time);
         // Every train advances one step before the next step begins, so all trains stay in
         // lockstep.
-        while (_step > step)
+        while (targetStep > step)
         {
             ++step;
 
@@ -197,14 +197,14 @@ public class Simulator : MonoBehaviour
 
     void DoOpenDoors()
     {
-        foreach (Door _door in level.GetPieces<Door>())
+        foreach (Door door in level.GetPieces<Door>())
         {
             // Only inner exits open, but every door shows green lights.
-            if (_door.Type == DoorType.InnerExit) _door.Open(1);
+            if (door.Type == DoorType.InnerExit) door.Open(1);
         }
-        foreach (Door _door in level.GetPieces<Door>())
+        foreach (Door door in level.GetPieces<Door>())
         {
-            _door.ShowGreenLights();
+            door.ShowGreenLights();
         }
     }
 
@@ -225,9 +225,9 @@ public class Simulator : MonoBehaviour
 
     bool AllPassengersOnHomes()
     {
-        foreach (Passenger _passenger in level.GetPieces<Passenger>())
+        foreach (Passenger passenger in level.GetPieces<Passenger>())
         {
-            if (level.GetPieceAt<Home>(_passenger.position) == false) return false;
+            if (level.GetPieceAt<Home>(passenger.position) == false) return false;
         }
 
         return true;
@@ -358,10 +358,10 @@ public class Simulator : MonoBehaviour
                                     for (int i = 0; i < 10; i++)
                                     {
                                         position -= door.direction;
-                                        Door _door = level.GetPieceAt<Door>(position);
-                                        if (_door && _door.Type == DoorType.OuterExit)
+                                        Door outerExit = level.GetPieceAt<Door>(position);
+                                        if (outerExit && outerExit.Type == DoorType.OuterExit)
                                         {
-                                            _door.Flash();
+                                            outerExit.Flash();
                                             break;
                                         }
                                     }
@@ -455,8 +455,8 @@ public class Simulator : MonoBehaviour
                         sounds.Play(sounds.train_stopping, train.locomotive.audio);
 
                         // The outer door closes once the train is fully inside.
-                        Door door2 = FindDoorFromTrackCurve(train.curve, DoorType.OuterEntry);
-                        if (door2) door2.Close(1);
+                        Door outerDoor = FindDoorFromTrackCurve(train.curve, DoorType.OuterEntry);
+                        if (outerDoor) outerDoor.Close(1);
                     }
                     else
                     {
@@ -590,10 +590,10 @@ public class Simulator : MonoBehaviour
         Door door = level.GetPieceAt<Door>(train.path.GetPosition(train.progress + 2));
         if (door && !door.IsOpen()) stop = true;
 
-        int _progress = train.progress;
+        int progress = train.progress;
         foreach (Carriage carriage in train.carriages)
         {
-            Vector2i position = train.path.GetPosition(_progress);
+            Vector2i position = train.path.GetPosition(progress);
             Passenger passenger = level.GetPieceAt<Passenger>(carriage.position);
 
             if (passenger)
@@ -611,12 +611,12 @@ public class Simulator : MonoBehaviour
             else
             {
                 List<Passenger> blockers = new List<Passenger>();
-                foreach (Passenger _passenger in level.GetPiecesAdjacentTo<Passenger>(position))
+                foreach (Passenger adjacentPassenger in level.GetPiecesAdjacentTo<Passenger>(position))
                 {
                     // Passengers already in a carriage or on a home do not block.
-                    if (level.GetPieceAt<Carriage>(_passenger.position)) continue;
-                    if (level.GetPieceAt<Home>(_passenger.position)) continue;
-                    blockers.Add(_passenger);
+                    if (level.GetPieceAt<Carriage>(adjacentPassenger.position)) continue;
+                    if (level.GetPieceAt<Home>(adjacentPassenger.position)) continue;
+                    blockers.Add(adjacentPassenger);
                 }
                 // One waiting passenger always stops the train. Two stop it only if this cell has
                 // not already bounced them.
@@ -631,7 +631,7 @@ public class Simulator : MonoBehaviour
                 }
             }
 
-            _progress--;
+            progress--;
         }
 
         return stop;
@@ -680,38 +680,38 @@ public class Simulator : MonoBehaviour
 
                 Passenger blocker = null;
 
-                foreach (Passenger _passenger in level.GetPiecesAdjacentTo<Passenger>(carriage.position))
+                foreach (Passenger adjacentPassenger in level.GetPiecesAdjacentTo<Passenger>(carriage.position))
                 {
-                    if (level.GetPieceAt<Carriage>(_passenger.position)) continue;
-                    if (level.GetPieceAt<Home>(_passenger.position)) continue;
+                    if (level.GetPieceAt<Carriage>(adjacentPassenger.position)) continue;
+                    if (level.GetPieceAt<Home>(adjacentPassenger.position)) continue;
 
                     // A slimy carriage does not take clean passengers. They only turn to face the
                     // camera, and the Turning check keeps the turn from restarting.
-                    if (carriage.Slimy && !_passenger.slimy)
+                    if (carriage.Slimy && !adjacentPassenger.slimy)
                     {
-                        if (!_passenger.Turning)
+                        if (!adjacentPassenger.Turning)
                         {
-                            _passenger.TurnToFaceCamera(stepsPerSecond);
+                            adjacentPassenger.TurnToFaceCamera(stepsPerSecond);
                         }
                     }
                     else if (blocker == false)
                     {
-                        blocker = _passenger;
+                        blocker = adjacentPassenger;
                     }
-                    else if (carriage.position - blocker.position == _passenger.position - carriage.position)
+                    else if (carriage.position - blocker.position == adjacentPassenger.position - carriage.position)
                     {
                         if (bounces.Contains(carriage.position) == false)
                         {
                             blocker.Bounce(carriage, stepsPerSecond);
-                            _passenger.Bounce(carriage, stepsPerSecond);
+                            adjacentPassenger.Bounce(carriage, stepsPerSecond);
                             bounces.Add(carriage.position);
                             pickedUpOrDroppedOff = true;
                         }
                         blocker = null;
                     }
-                    else if (carriage.position - _passenger.position == carriage.direction)
+                    else if (carriage.position - adjacentPassenger.position == carriage.direction)
                     {
-                        blocker = _passenger;
+                        blocker = adjacentPassenger;
                     }
                 }
 
@@ -783,9 +783,9 @@ public class Simulator : MonoBehaviour
 
     void UpdateTrainPieces(Train train)
     {
-        int _progress = train.progress;
+        int progress = train.progress;
 
-        UpdateTrainPiece(train, train.locomotive, _progress);
+        UpdateTrainPiece(train, train.locomotive, progress);
 
         Door door = level.GetPieceAt<Door>(train.locomotive.position);
         // Ambience and overlay fade out once the locomotive reaches an inner exit door.
@@ -798,12 +798,12 @@ public class Simulator : MonoBehaviour
         foreach (Carriage carriage in train.carriages)
         {
             // Carriage n stands n + 1 cells behind the locomotive on the path.
-            --_progress;
+            --progress;
 
             // The passenger is read before the carriage moves because it is found by the
             // carriage's old cell.
             Passenger passenger = level.GetPieceAt<Passenger>(carriage.position);
-            UpdateTrainPiece(train, carriage, _progress);
+            UpdateTrainPiece(train, carriage, progress);
 
             if (passenger)
             {
@@ -901,15 +901,15 @@ public class Simulator : MonoBehaviour
     void PlayWormholeSoundForPieceIfNecessary(Train train, Piece piece, float distance)
     {
         // Where the piece was one frame earlier, in steps.
-        float _distance = distance - Time.deltaTime * stepsPerSecond;
+        float previousDistance = distance - Time.deltaTime * stepsPerSecond;
 
-        Wormhole wormhole1 = level.GetPieceAt<Wormhole>(train.path.GetPosition(distance));
-        Wormhole wormhole2 = level.GetPieceAt<Wormhole>(train.path.GetPosition(distance + 1));
-        Wormhole wormhole3 = level.GetPieceAt<Wormhole>(train.path.GetPosition(_distance + 1));
+        Wormhole wormhole = level.GetPieceAt<Wormhole>(train.path.GetPosition(distance));
+        Wormhole wormholeAhead = level.GetPieceAt<Wormhole>(train.path.GetPosition(distance + 1));
+        Wormhole previousWormholeAhead = level.GetPieceAt<Wormhole>(train.path.GetPosition(previousDistance + 1));
 
         // The sound plays when the cell ahead has just stopped being the wormhole the piece is in,
         // which happens on the frame it enters the wormhole.
-        if (wormhole1 && !wormhole2 && wormhole1 == wormhole3)
+        if (wormhole && !wormholeAhead && wormhole == previousWormholeAhead)
         {
             sounds.Play(sounds.train_moving_into_wormhole, piece.audio);
         }
@@ -940,8 +940,8 @@ public class Simulator : MonoBehaviour
             }
 
             Track inboundTrack = level.GetPieceAt<Track>(position);
-            float _distance = -(steps + distance);
-            Vector3 localPositionAlongTrack = inboundTrack.GetPositionAlong(inboundTrack.GetOtherConnection(-direction), _distance);
+            float distanceAlongTrack = -(steps + distance);
+            Vector3 localPositionAlongTrack = inboundTrack.GetPositionAlong(inboundTrack.GetOtherConnection(-direction), distanceAlongTrack);
             Vector3 positionAlongTrack = inboundTrack.transform.parent.TransformPoint(localPositionAlongTrack);
             return positionAlongTrack + Vector3.up * 0.3f;
         }
@@ -1176,9 +1176,9 @@ public class Simulator : MonoBehaviour
 
         // The menu music fades in over the time the outro takes plus one second. Example:
         // progressBeforeExit 5 at 5 steps per second gives 1 + 8 / 5 = 2.6 s.
-        int _progress = progressBeforeExit + 3;
+        int outroSteps = progressBeforeExit + 3;
         sounds.Loop(sounds.music_menu, music.menu.audio, true);
-        music.FadeIn(music.menu, 1 + _progress / stepsPerSecond);
+        music.FadeIn(music.menu, 1 + outroSteps / stepsPerSecond);
     }
 
     void EndOutroIfReady()
@@ -1322,7 +1322,7 @@ public class Simulator : MonoBehaviour
         fastForward = false;
         // Cancels a door opening that was scheduled but has not happened yet.
         CancelInvoke("DoOpenDoors");
-        foreach (Door _door in level.GetPieces<Door>()) _door.ShowRedLights();
+        foreach (Door door in level.GetPieces<Door>()) door.ShowRedLights();
 
         music.FadeOut(music.overlay, sounds.overlayFadeOutDuration);
         music.FadeTo(music.ambience, 1, sounds.overlayFadeOutDuration);
