@@ -536,7 +536,7 @@ public class OptionsMenu : MonoBehaviour, IPointerDownHandler, IPointerUpHandler
 			config.WindowHeight = Screen.height;
 			config.Save();
 			var resolution = Screen.currentResolution;
-			Screen.SetResolution(resolution.width, Screen.currentResolution.height, true);
+			Screen.SetResolution(resolution.width, resolution.height, true);
 		}
 		else {
 			if (config.WindowWidth <= 0 || config.WindowHeight <= 0) {

@@ -952,7 +952,7 @@ public class Simulator : MonoBehaviour
     void CloseDoorBehindTrain(Train train)
     {
         // The backmost piece is the last carriage, or the locomotive when the train has none.
-        Piece backmostPiece = train.carriages.Count == 0 ? (Piece)train.locomotive : train.carriages[train.carriages.Count - 1];
+        Piece backmostPiece = train.carriages.Count == 0 ? train.locomotive : train.carriages[train.carriages.Count - 1];
         Door door = level.GetPieceAt<Door>(backmostPiece.position);
         if (door) door.Close(1);
     }
